@@ -19,6 +19,7 @@ namespace KNmPeembBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmPeembWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmPeembWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmPeembWCF/AS_GetParams", ReplyAction="http://kactus/IKNmPeembWCF/AS_GetParamsResponse")]
