@@ -35,10 +35,17 @@ namespace KactusDiscovery
     public class KnownTypesFormatter : IOperationBehavior, IClientMessageFormatter, IDispatchMessageFormatter
     {
         readonly OperationDescription operation;
+        /// <summary>The method's parameter count, and the positions of its inputs and its outputs.</summary>
+        readonly int parameterCount;
+        readonly int[] inputs, outputs;
 
         public KnownTypesFormatter(OperationDescription operation)
         {
             this.operation = operation;
+            ParameterInfo[] all = operation.SyncMethod.GetParameters();
+            parameterCount = all.Length;
+            inputs = Enumerable.Range(0, all.Length).Where(at => !all[at].IsOut).ToArray();
+            outputs = Enumerable.Range(0, all.Length).Where(at => all[at].ParameterType.IsByRef).ToArray();
         }
 
         public static void AddTo(ContractDescription contract)
@@ -121,11 +128,8 @@ namespace KactusDiscovery
         /// </summary>
         int Position(object[] parameters, MessagePartDescription part, int i, bool output)
         {
-            ParameterInfo[] all = operation.SyncMethod.GetParameters();
-            if (parameters.Length != all.Length) return part.Index;
-            return Enumerable.Range(0, all.Length)
-                .Where(at => output ? all[at].ParameterType.IsByRef : !all[at].IsOut)
-                .ElementAt(i);
+            if (parameters.Length != parameterCount) return part.Index;
+            return output ? outputs[i] : inputs[i];
         }
 
         class Body : BodyWriter
