@@ -103,12 +103,10 @@ namespace KNmPeembBD
                 object Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return (Result == null) ? DBNull.Value : Result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException te)
             {
-                InicializaServer();
-
-                object Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (Result == null) ? DBNull.Value : Result;
+                // The server may already have applied the delta, so it is not sent again.
+                throw new COMException(te.GetType().FullName + Message);
             }
             catch (Exception ex)
             {

@@ -136,6 +136,12 @@ public class KNmPeembTests : IDisposable
         Restart("otra");
         COMException refused = Assert.Throws<COMException>(() => lib.EjecutarSQL(new object[] { "SELECT 3" }, out dataOut, out error));
         Assert.Equal("Usuario o clave no válidos", refused.Message);
+
+        // Mono reports a lost session as a timeout; a timed-out delta may already be applied, so it
+        // is reported and not sent again.
+        Restart("secreta");
+        Assert.Matches(@"^System\.TimeoutException" + Inactivity + "$",
+            Assert.Throws<COMException>(() => lib.AS_ApplyUpdates("pedidos", new object[] { "p2" }, 0, out count, ref owner)).Message);
     }
 
     [Fact]
