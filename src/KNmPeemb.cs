@@ -58,7 +58,8 @@ namespace KNmPeembBD
             g_valueA = valueA;
             g_valueB = valueB;
             // The server values are stored before the channel is built, so a later reconnection
-            // targets the same server.
+            // targets the same server. The channel being replaced is released first.
+            if (com != null) ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmPeembWCF>(valueA, valueB).Channel;
         }
 
