@@ -15,7 +15,7 @@ namespace KNmPeembBD
         /// Member order defines the COM layout, so clients compiled against it break if members are
         /// reordered or inserted.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -34,8 +34,8 @@ namespace KNmPeembBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         public KNmPeemb()
         {
@@ -48,19 +48,19 @@ namespace KNmPeembBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             // The server values are stored before the channel is built, so a later reconnection
             // targets the same server. The channel being replaced is released first.
             if (com != null) ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IKNmPeembWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmPeembWCF>(host, port).Channel;
         }
 
         public void Dispose()
