@@ -124,7 +124,7 @@ namespace KNmPeembBD
             object[] ParamsAux;
             // The contract takes object[], so a single non-array value is wrapped into a
             // one-element array. For example, 5 becomes { 5 }.
-            if (Params is object[] && !(Params is DBNull)) ParamsAux = (object[])Params;
+            if (Params is object[]) ParamsAux = (object[])Params;
             else ParamsAux = new object[1] { Params };
 
             try
