@@ -304,10 +304,9 @@ namespace KNmPeembBD
                 // The raw payload is stored before the cast, so even a login that fails is the one
                 // InicializaServer will repeat.
                 g_data_in = p_data_in;
-                object[] DataIN = (object[])p_data_in;
                 object[] DataOUT;
 
-                int Result = com.ProgramLogin(DataIN, out DataOUT, out p_txtError);
+                int Result = com.ProgramLogin((object[])p_data_in, out DataOUT, out p_txtError);
                 p_data_out = DataOUT;
                 return Result;
             }
@@ -420,9 +419,8 @@ namespace KNmPeembBD
         {
             try
             {
-                object[] arrProgramaAux = (object[])pArrPrograma;
                 object[] DataOUT;
-                com.BuscarPathProgramaArreglo(arrProgramaAux, pStParams, pStTipUsua, pStCodUsua, out DataOUT);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out DataOUT);
                 pDataOUT = DataOUT;
             }
             catch (FaultException fe)
@@ -447,9 +445,7 @@ namespace KNmPeembBD
         {
             try
             {
-                object[] DataIN = (object[])pDataIN;
-                int Result = com.GenerarRMT(DataIN);
-                return Result;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException fe)
             {
@@ -473,8 +469,7 @@ namespace KNmPeembBD
         {
             try
             {
-                object[] DataIN = (object[])pDataIN;
-                com.AsignaEmpresa(DataIN);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException fe)
             {
@@ -498,9 +493,8 @@ namespace KNmPeembBD
         {
             try
             {
-                object[] DataIN = (object[])pDataIN;
                 object[] DataOUT;
-                int Result = com.EjecutarSQL(DataIN, out DataOUT, out pStError);
+                int Result = com.EjecutarSQL((object[])pDataIN, out DataOUT, out pStError);
                 pDataOUT = DataOUT;
                 return Result;
             }
@@ -511,18 +505,16 @@ namespace KNmPeembBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] DataIN = (object[])pDataIN;
                 object[] DataOUT;
-                int Result = com.EjecutarSQL(DataIN, out DataOUT, out pStError);
+                int Result = com.EjecutarSQL((object[])pDataIN, out DataOUT, out pStError);
                 pDataOUT = DataOUT;
                 return Result;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object[] DataIN = (object[])pDataIN;
                 object[] DataOUT;
-                int Result = com.EjecutarSQL(DataIN, out DataOUT, out pStError);
+                int Result = com.EjecutarSQL((object[])pDataIN, out DataOUT, out pStError);
                 pDataOUT = DataOUT;
                 return Result;
             }
